@@ -1,0 +1,8 @@
+using Volo.Abp.Modularity;
+
+namespace QuaviNia.XTime.Company
+{
+    public class CompanyApplicationContractsModule : AbpModule
+    {
+    }
+}

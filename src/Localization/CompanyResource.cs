@@ -1,0 +1,6 @@
+namespace QuaviNia.XTime.Company.Localization
+{
+    public class CompanyResource
+    {
+    }
+}

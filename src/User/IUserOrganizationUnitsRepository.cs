@@ -1,0 +1,9 @@
+using Volo.Abp.Domain.Repositories;
+using Volo.Abp.Identity;
+
+namespace QuaviNia.XTime.Company.User
+{
+    public interface IUserOrganizationUnitsRepository : IRepository<IdentityUserOrganizationUnit>
+    {
+    }
+}
