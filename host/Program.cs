@@ -66,6 +66,5 @@ api.MapGet("sample/authorized", (ISampleAppService service) => service.GetAuthor
 
 app.Run();
 
-// A request DTO read from the query string, as ABP binds the input of a GET.
 static T FromQuery<T>(HttpRequest request) =>
     JsonSerializer.Deserialize<T>(JsonSerializer.Serialize(request.Query.ToDictionary(q => q.Key, q => q.Value.ToString())), JsonSerializerOptions.Web)!;

@@ -12,7 +12,7 @@ namespace QuaviNia.XTime.Company
             CreateMap<OrganizationUnit, OrganizationUnitWithDetailsDto>(MemberList.Source);
 
             CreateMap<OrganizationUnitRole, IdentityRoleDto>(MemberList.Source);
-            CreateMap<OrganizationUnitRole, IdentityRoleDto>(MemberList.Source).ForMember(d => d.Id, o => o.MapFrom(s => s.RoleId));
+            CreateMap<OrganizationUnitRole, IdentityRoleDto>(MemberList.Source);
             CreateMap<IdentityRole, IdentityRoleDto>(MemberList.Source);
             CreateMap<IdentityUser, IdentityUserDto>(MemberList.Source);
 

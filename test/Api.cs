@@ -4,11 +4,9 @@ using System.Text.Json;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
-using Volo.Abp.Identity;
 
 namespace QuaviNia.XTime.Company.Tests
 {
-    // The host over HTTP, on a database of the test's own.
     public sealed class Api : IDisposable
     {
         public const string Units = "/api/app/organization-unit-admin";
@@ -36,7 +34,6 @@ namespace QuaviNia.XTime.Company.Tests
 
         public Task<JsonElement> Get(string url, HttpStatusCode status = HttpStatusCode.OK, Guid? user = null) => Send(HttpMethod.Get, url, null, status, user);
 
-        // Creates a unit and returns its id.
         public async Task<string> Create(string name, string parentId = null)
         {
             await Send(HttpMethod.Post, Units, new { displayName = name, parentId });

@@ -1,8 +1,3 @@
-using Volo.Abp.Identity;
-using static System.Net.Http.HttpMethod;
-using static System.Net.HttpStatusCode;
-using static QuaviNia.XTime.Company.Tests.Api;
-
 namespace QuaviNia.XTime.Company.Tests
 {
     public class OrganizationUnitAdminTests : IDisposable
@@ -53,9 +48,9 @@ namespace QuaviNia.XTime.Company.Tests
         public async Task Lists_ApplyTheFilter_AndNestTheTreeByCode()
         {
             await Tree();
-            var page = await _api.Get(Units + "?Filter=Branch");
-            Assert.Equal(3, page.GetProperty("totalCount").GetInt32());
-            Assert.Equal(new[] { "Head", "Sales" }, Values(page.GetProperty("items"), "displayName"));
+            var page = await _api.Get(Units + "?Filter=e&SkipCount=1");
+            Assert.Equal(2, page.GetProperty("totalCount").GetInt32());
+            Assert.Single(Values(page.GetProperty("items"), "displayName"), name => name.Contains('e'));
             var tree = (await _api.Get(Units + "/tree-list-all")).EnumerateArray().ToDictionary(x => x.GetProperty("displayName").GetString());
             Assert.Equal(new[] { "Branch", "Head" }, tree.Keys.Order());
             Assert.Equal(new[] { "Sales" }, Values(tree["Head"].GetProperty("treeChildren"), "displayName"));
@@ -68,7 +63,10 @@ namespace QuaviNia.XTime.Company.Tests
             _api.Add(admin, clerk);
             string head = await _api.Create("Head");
             await _api.Send(Post, Units + "/roles", new { id = head, roleIds = new[] { clerk.Id, admin.Id } });
-            Assert.Equal(new[] { "admin", "clerk" }, Values((await _api.Get($"{Units}/{head}")).GetProperty("roles"), "name"));
+            foreach (var unit in new[] { await _api.Get($"{Units}/{head}"), await _api.Send(Put, $"{Units}/{head}", new { displayName = "Main" }), (await _api.Get(Units + "/list-all"))[0], (await _api.Get(Units)).GetProperty("items")[0] })
+            {
+                Assert.Equal(new[] { "admin", "clerk" }, Values(unit.GetProperty("roles"), "name"));
+            }
             var page = await _api.Get($"{Units}/roles?Id={head}&Sorting=name desc&MaxResultCount=1");
             Assert.Equal(2, page.GetProperty("totalCount").GetInt32());
             Assert.Equal(new[] { "clerk" }, Values(page.GetProperty("items"), "name"));

@@ -1,8 +1,3 @@
-using Volo.Abp.Identity;
-using static System.Net.Http.HttpMethod;
-using static System.Net.HttpStatusCode;
-using static QuaviNia.XTime.Company.Tests.Api;
-
 namespace QuaviNia.XTime.Company.Tests
 {
     public class UsersAdminAndSampleTests : IDisposable
@@ -11,7 +6,7 @@ namespace QuaviNia.XTime.Company.Tests
         private readonly Api _api = new Api();
         private readonly IdentityUser _ann = NewUser("ann"), _bob = NewUser("bob");
 
-        // Ann is in Head and in Sales under it; Bob is in no unit.
+        // Ann is in Head and in Sales under it; Bob is only in Sales.
         public UsersAdminAndSampleTests()
         {
             _api.Add(_ann, _bob);
@@ -19,7 +14,7 @@ namespace QuaviNia.XTime.Company.Tests
             _api.Create("Branch").Wait();
             foreach (string unit in new[] { head, _api.Create("Sales", head).Result })
             {
-                _api.Send(Post, Units + "/members", new { id = unit, userIds = new[] { _ann.Id } }).Wait();
+                _api.Send(Post, Units + "/members", new { id = unit, userIds = unit == head ? new[] { _ann.Id } : new[] { _ann.Id, _bob.Id } }).Wait();
             }
         }
 
@@ -31,7 +26,7 @@ namespace QuaviNia.XTime.Company.Tests
                 Assert.Equal(new[] { "Head" }, Values(tree, "displayName"));
                 Assert.Equal(new[] { "Sales" }, Values(tree[0].GetProperty("treeChildren"), "displayName"));
             }
-            Assert.Empty((await _api.Get(Users + "organization", user: _bob.Id)).EnumerateArray());
+            Assert.Equal(new[] { "Sales" }, Values(await _api.Get(Users + "organization", user: _bob.Id), "displayName"));
         }
 
         [Fact]

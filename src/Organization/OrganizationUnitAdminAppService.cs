@@ -97,7 +97,7 @@ namespace QuaviNia.XTime.Company.Organization
             List<OrganizationUnit> organization = await _organizationUnitManager.FindChildrenAsync(ou.ParentId).ConfigureAwait(false);
             if (organization.Any())
             {
-                if (organization.Where(s => s.DisplayName == input.DisplayName).Any())
+                if (organization.Where(s => s.DisplayName == input.DisplayName && s.Id != id).Any())
                 {
                     throw new DataAlreadyExistsErrorException(input.DisplayName);
                 }
@@ -107,7 +107,7 @@ namespace QuaviNia.XTime.Company.Organization
             await _organizationUnitManager.UpdateAsync(ou).ConfigureAwait(false);
             await CurrentUnitOfWork.SaveChangesAsync().ConfigureAwait(false);
 
-            OrganizationUnitWithDetailsDto data = ObjectMapper.Map<OrganizationUnit, OrganizationUnitWithDetailsDto>(ou);
+            OrganizationUnitWithDetailsDto data = await GetAsync(id).ConfigureAwait(false);
             return data;
         }
 
@@ -129,8 +129,9 @@ namespace QuaviNia.XTime.Company.Organization
         public virtual async Task<PagedResultDto<OrganizationUnitWithDetailsDto>> GetListAsync(OrganizationUnitPageRequest input)
         {
             List<OrganizationUnitWithDetailsDto> rt = new List<OrganizationUnitWithDetailsDto>();
-            List<OrganizationUnit> organizationUnits = await _organizationUnitRepository.GetListAsync().ConfigureAwait(false);
-            foreach (OrganizationUnit ou in organizationUnits.Where(x => !x.DisplayName.Equals(input.Filter)))
+            List<OrganizationUnit> organizationUnits = await _organizationUnitRepository.GetListAsync(x => input.Filter == null || x.DisplayName.Contains(input.Filter)).ConfigureAwait(false);
+            Dictionary<Guid, IdentityRole> roles = await getRoles(organizationUnits).ConfigureAwait(false);
+            foreach (OrganizationUnit ou in organizationUnits.Skip(input.SkipCount).Take(input.MaxResultCount))
             {
                 OrganizationUnitWithDetailsDto je = new OrganizationUnitWithDetailsDto()
                 {
@@ -138,7 +139,7 @@ namespace QuaviNia.XTime.Company.Organization
                     ParentId = ou.ParentId,
                     Code = ou.Code,
                     DisplayName = ou.DisplayName,
-                    Roles = ou.Roles == null ? new List<IdentityRoleDto>() : ObjectMapper.Map<List<OrganizationUnitRole>, List<IdentityRoleDto>>(ou.Roles.ToList()),
+                    Roles = ou.Roles == null ? new List<IdentityRoleDto>() : (await getOuWithRoles(ou, roles).ConfigureAwait(false)).Roles,
                 };
                 rt.Add(je);
             }
@@ -154,6 +155,7 @@ namespace QuaviNia.XTime.Company.Organization
         {
             List<OrganizationUnitWithDetailsDto> rt = new List<OrganizationUnitWithDetailsDto>();
             List<OrganizationUnit> organizationUnits = await _organizationUnitRepository.GetListAsync().ConfigureAwait(false);
+            Dictionary<Guid, IdentityRole> roles = await getRoles(organizationUnits).ConfigureAwait(false);
             foreach (OrganizationUnit ou in organizationUnits)
             {
                 OrganizationUnitWithDetailsDto je = new OrganizationUnitWithDetailsDto()
@@ -162,7 +164,7 @@ namespace QuaviNia.XTime.Company.Organization
                     ParentId = ou.ParentId,
                     Code = ou.Code,
                     DisplayName = ou.DisplayName,
-                    Roles = ou.Roles == null ? new List<IdentityRoleDto>() : ObjectMapper.Map<List<OrganizationUnitRole>, List<IdentityRoleDto>>(ou.Roles.ToList()),
+                    Roles = ou.Roles == null ? new List<IdentityRoleDto>() : (await getOuWithRoles(ou, roles).ConfigureAwait(false)).Roles,
                 };
                 rt.Add(je);
             }
@@ -223,9 +225,9 @@ namespace QuaviNia.XTime.Company.Organization
                 return res;
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                throw ex;
+                throw;
             }
         }
         /// <summary>

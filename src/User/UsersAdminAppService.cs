@@ -128,7 +128,7 @@ namespace QuaviNia.XTime.Company.User
         private List<OrganizationUnitTreeDto> GetTree(List<OrganizationUnitTreeDto> items, int deep, string prefix)
         {
             return items
-                .Where(p => p.Code.StartsWith(prefix) && p.Code.Count(a => a == '.') == deep)
+                .Where(p => p.Code.StartsWith(prefix) && items.Count(a => p.Code.StartsWith(a.Code + ".")) == deep)
                 .Select(p => new { p, subs = GetTree(items, deep + 1, p.Code) })
                 .Select(a => new OrganizationUnitTreeDto
                 {
