@@ -56,14 +56,13 @@ namespace QuaviNia.XTime.Company.User
             {
                 return new List<OrganizationUnitTreeDto>();
             }
-            var q = await _userOrganizationUnitsRepository.GetListAsync(x => x.UserId == userId).ConfigureAwait(false);
-            var userOrganizationUints = q;
-            if (!userOrganizationUints.Any())
+            var userOrganizationUnits = await _userOrganizationUnitsRepository.GetListAsync(x => x.UserId == userId).ConfigureAwait(false);
+            if (!userOrganizationUnits.Any())
             {
                 return new List<OrganizationUnitTreeDto>();
             }
-            var UserOrganizationList = dataList.Where(x => userOrganizationUints.Select(a => a.OrganizationUnitId).ToList().Contains(x.Id)).ToList();
-            var items = UserOrganizationList.Select(p => new OrganizationUnitTreeDto
+            var userOrganizationList = dataList.Where(x => userOrganizationUnits.Select(a => a.OrganizationUnitId).ToList().Contains(x.Id)).ToList();
+            var items = userOrganizationList.Select(p => new OrganizationUnitTreeDto
             {
                 Id = p.Id,
                 ParentId = p.ParentId,
@@ -100,14 +99,13 @@ namespace QuaviNia.XTime.Company.User
             {
                 return new List<OrganizationUnitTreeDto>();
             }
-            var q = await _userOrganizationUnitsRepository.GetListAsync(x => x.UserId == userId).ConfigureAwait(false);
-            var userOrganizationUints = q;
-            if (!userOrganizationUints.Any())
+            var userOrganizationUnits = await _userOrganizationUnitsRepository.GetListAsync(x => x.UserId == userId).ConfigureAwait(false);
+            if (!userOrganizationUnits.Any())
             {
                 return new List<OrganizationUnitTreeDto>();
             }
-            var UserOrganizationList = dataList.Where(x => userOrganizationUints.Select(a => a.OrganizationUnitId).ToList().Contains(x.Id)).ToList();
-            var items = UserOrganizationList.Select(p => new OrganizationUnitTreeDto
+            var userOrganizationList = dataList.Where(x => userOrganizationUnits.Select(a => a.OrganizationUnitId).ToList().Contains(x.Id)).ToList();
+            var items = userOrganizationList.Select(p => new OrganizationUnitTreeDto
             {
                 Id = p.Id,
                 ParentId = p.ParentId,
