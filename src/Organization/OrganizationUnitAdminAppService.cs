@@ -51,8 +51,7 @@ namespace QuaviNia.XTime.Company.Organization
         {
             if (input.ParentId.HasValue)
             {
-                Guid pid = Guid.Parse(input.ParentId.ToString());
-                string parent = await _organizationUnitManager.GetCodeOrDefaultAsync(pid).ConfigureAwait(false);
+                string parent = await _organizationUnitManager.GetCodeOrDefaultAsync(input.ParentId.Value).ConfigureAwait(false);
                 if (parent == null)
                 {
                     throw new DataNotExistsErrorException(nameof(input.ParentId));
@@ -133,7 +132,7 @@ namespace QuaviNia.XTime.Company.Organization
             Dictionary<Guid, IdentityRole> roles = await getRoles(organizationUnits).ConfigureAwait(false);
             foreach (OrganizationUnit ou in organizationUnits.Skip(input.SkipCount).Take(input.MaxResultCount))
             {
-                OrganizationUnitWithDetailsDto je = new OrganizationUnitWithDetailsDto()
+                OrganizationUnitWithDetailsDto item = new OrganizationUnitWithDetailsDto()
                 {
                     Id = ou.Id,
                     ParentId = ou.ParentId,
@@ -141,7 +140,7 @@ namespace QuaviNia.XTime.Company.Organization
                     DisplayName = ou.DisplayName,
                     Roles = ou.Roles == null ? new List<IdentityRoleDto>() : (await getOuWithRoles(ou, roles).ConfigureAwait(false)).Roles,
                 };
-                rt.Add(je);
+                rt.Add(item);
             }
             PagedResultDto<OrganizationUnitWithDetailsDto> data = new PagedResultDto<OrganizationUnitWithDetailsDto>(organizationUnits.Count, rt);
             return data;
@@ -158,7 +157,7 @@ namespace QuaviNia.XTime.Company.Organization
             Dictionary<Guid, IdentityRole> roles = await getRoles(organizationUnits).ConfigureAwait(false);
             foreach (OrganizationUnit ou in organizationUnits)
             {
-                OrganizationUnitWithDetailsDto je = new OrganizationUnitWithDetailsDto()
+                OrganizationUnitWithDetailsDto item = new OrganizationUnitWithDetailsDto()
                 {
                     Id = ou.Id,
                     ParentId = ou.ParentId,
@@ -166,7 +165,7 @@ namespace QuaviNia.XTime.Company.Organization
                     DisplayName = ou.DisplayName,
                     Roles = ou.Roles == null ? new List<IdentityRoleDto>() : (await getOuWithRoles(ou, roles).ConfigureAwait(false)).Roles,
                 };
-                rt.Add(je);
+                rt.Add(item);
             }
             return rt;
         }
@@ -188,8 +187,7 @@ namespace QuaviNia.XTime.Company.Organization
                 DisplayName = p.DisplayName,
             });
 
-            List<OrganizationUnitTreeDto> t = GetTree(items.ToList(), 0, "");
-            return t;
+            return GetTree(items.ToList(), 0, "");
         }
 
         /// <summary>
@@ -209,7 +207,6 @@ namespace QuaviNia.XTime.Company.Organization
         /// </summary>
         public virtual async Task<PagedResultDto<IdentityUserDto>> GetMembersAsync(OrganizationUsersPageRequestDto input)
         {
-            PagedResultDto<IdentityUserDto> response = new();
             try
             {
                 OrganizationUnit organizationUnit = await _organizationUnitRepository.GetAsync(input.Id).ConfigureAwait(false);
