@@ -12,12 +12,8 @@ namespace QuaviNia.XTime.Company
             CreateMap<OrganizationUnit, OrganizationUnitWithDetailsDto>(MemberList.Source);
 
             CreateMap<OrganizationUnitRole, IdentityRoleDto>(MemberList.Source);
-            CreateMap<OrganizationUnitRole, IdentityRoleDto>(MemberList.Source);
             CreateMap<IdentityRole, IdentityRoleDto>(MemberList.Source);
             CreateMap<IdentityUser, IdentityUserDto>(MemberList.Source);
-
-            CreateMap<OrganizationUnit, OrganizationUnitWithDetailsDto>(MemberList.Source);
-            CreateMap<IdentityRole, IdentityRoleDto>(MemberList.Source);
         }
     }
 }
