@@ -129,8 +129,9 @@ namespace QuaviNia.XTime.Company.Organization
         {
             List<OrganizationUnitWithDetailsDto> rt = new List<OrganizationUnitWithDetailsDto>();
             List<OrganizationUnit> organizationUnits = await _organizationUnitRepository.GetListAsync(x => input.Filter == null || x.DisplayName.Contains(input.Filter)).ConfigureAwait(false);
-            Dictionary<Guid, IdentityRole> roles = await getRoles(organizationUnits).ConfigureAwait(false);
-            foreach (OrganizationUnit ou in organizationUnits.Skip(input.SkipCount).Take(input.MaxResultCount))
+            List<OrganizationUnit> page = organizationUnits.Skip(input.SkipCount).Take(input.MaxResultCount).ToList();
+            Dictionary<Guid, IdentityRole> roles = await getRoles(page).ConfigureAwait(false);
+            foreach (OrganizationUnit ou in page)
             {
                 OrganizationUnitWithDetailsDto item = new OrganizationUnitWithDetailsDto()
                 {
